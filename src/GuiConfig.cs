@@ -129,7 +129,7 @@ public class GuiConfig : MonoBehaviour
 				width: Screen.width,
 				height: visibleHeight
 			);
-		} else if (config.DisplayFit == VConfig.DisplayFitCode.DEFAULT || config.DisplayFit == VConfig.DisplayFitCode.WIDTH_HEIGHT) {
+		} else if (config.DisplayFit == VConfig.DisplayFitCode.NONE || config.DisplayFit == VConfig.DisplayFitCode.WIDTH_HEIGHT) {
 			// If DisplayFit matches none of these branches, BackgroundRect keeps its previous
 			// value.
 			this.BackgroundRect = new Rect (

@@ -206,12 +206,12 @@ class NHistoryDialog : MonoBehaviour
 
 		this._IsSwiped = true;
 
-		// A drag between -5 and 5 on x passes both checks and moves back then forward.
-		if (delta.x > -5.0f) {
+		// A drag of 5 or less on x moves neither way.
+		if (delta.x > 5.0f) {
 			this.OnPrevious ();
 		}
 
-		if (delta.x < 5.0f) {
+		if (delta.x < -5.0f) {
 			this.OnNext ();
 		}
 	}

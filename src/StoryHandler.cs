@@ -853,7 +853,7 @@ try {
           // Sends the message, prefixed "UNITY/", together with the version and dlap_uid as a GET
           // request to the error-report handler under BaseUrl.
           msg = "UNITY/" + VError.SafeConvert(msg);
-          string version = VError.SafeConvert(_Config.VersionInfo);
+          string version = VError.SafeConvert(_Config.VersionInfo ?? string.Empty);
           Vapl4b.ApiClient client = Vapl4b.ApiClient.Factory();
           client.Set("dlap_uid", _Config.DlapUid);
           client.Set("stack_traces", new Dictionary<string,object>() {

@@ -1,0 +1,68 @@
+using System.Collections.Generic;
+using System.Text.Json;
+
+namespace Util
+{
+    /// <summary>
+    /// JSON text to and from Dictionary&lt;string, object&gt;, List&lt;object&gt;, string, long,
+    /// double, bool and null.
+    /// </summary>
+    public static class MiniJson
+    {
+        /// <summary>
+        /// Null for null or for text that is not JSON.
+        /// </summary>
+        public static object Deserialize(string json)
+        {
+            if (json == null)
+                return null;
+
+            try
+            {
+                using (JsonDocument doc = JsonDocument.Parse(json))
+                {
+                    return ToObject(doc.RootElement);
+                }
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
+
+        public static string Serialize(object obj)
+        {
+            return JsonSerializer.Serialize(obj);
+        }
+
+        private static object ToObject(JsonElement e)
+        {
+            switch (e.ValueKind)
+            {
+                case JsonValueKind.Object:
+                    Dictionary<string, object> dic = new Dictionary<string, object>();
+                    foreach (JsonProperty p in e.EnumerateObject())
+                        dic[p.Name] = ToObject(p.Value);
+                    return dic;
+                case JsonValueKind.Array:
+                    List<object> list = new List<object>();
+                    foreach (JsonElement item in e.EnumerateArray())
+                        list.Add(ToObject(item));
+                    return list;
+                case JsonValueKind.String:
+                    return e.GetString();
+                case JsonValueKind.Number:
+                    long l;
+                    if (e.TryGetInt64(out l))
+                        return l;
+                    return e.GetDouble();
+                case JsonValueKind.True:
+                    return true;
+                case JsonValueKind.False:
+                    return false;
+                default:
+                    return null;
+            }
+        }
+    }
+}
