@@ -143,20 +143,11 @@ class Program
 		float end = Time.time + MAX_SETTLE_SECONDS;
 
 		EngineLoop.Step();
-		while (Time.time < end && !Application.isQuitRequested && IsBusy(scene)) {
+		while (Time.time < end && !Application.isQuitRequested && scene.IsBusy()) {
 			EngineLoop.Step();
 		}
 
 		Console.WriteLine(string.Format("--- {0:F1} s ---", Time.time));
 		Console.WriteLine(scene.Describe());
-	}
-
-	static bool IsBusy(Scene scene)
-	{
-		bool manual = !scene.Handler.Option.IsSkip() && !scene.Handler.Option.IsAutoForward() && !scene.Handler.Option.IsAutoBackward();
-		bool loading = scene.Loading.NguiObject.activeSelf && AndroidJavaObject.LastStartedActivity == null && !NMaskDialog.IsShown;
-		bool fading = scene.Handler.ImageObjectTable.Any(image => image.GetComponent<ImageEffect>().IsActive());
-
-		return loading || fading || scene.Love.IsShowing() || scene.Blind.IsActive() || (manual && scene.Text.IsShown() && !scene.Text.IsFullTextShown());
 	}
 }

@@ -172,6 +172,19 @@ class Scene
 	}
 
 	/**
+	 * Whether the screen is still changing: loading (before the finish), fading, or the text
+	 * streaming while it is read by hand.
+	 */
+	public bool IsBusy()
+	{
+		bool manual = !this.Handler.Option.IsSkip() && !this.Handler.Option.IsAutoForward() && !this.Handler.Option.IsAutoBackward();
+		bool loading = this.Loading.NguiObject.activeSelf && AndroidJavaObject.LastStartedActivity == null && !NMaskDialog.IsShown;
+		bool fading = this.Handler.ImageObjectTable.Any(image => image.GetComponent<ImageEffect>().IsActive());
+
+		return loading || fading || this.Love.IsShowing() || this.Blind.IsActive() || (manual && this.Text.IsShown() && !this.Text.IsFullTextShown());
+	}
+
+	/**
 	 * The texts of the choices on screen, in order.
 	 */
 	public List<string> Choices()

@@ -166,8 +166,11 @@ namespace Vapl4b
                 return;
 
             _IsWorking = false;
-            VConfig answer = VConfig.Factory(json);
-            if (json == null || (!string.IsNullOrEmpty(answer.Error) && answer.Error != "0"))
+            // VConfig.Parse does not read error_code, so it is taken from the JSON itself.
+            Dictionary<string, object> dic = MiniJson.Deserialize(json) as Dictionary<string, object>;
+            string code = dic != null && dic.ContainsKey(VConfig.ERROR_PARAM) ? Convert.ToString(dic[VConfig.ERROR_PARAM]) : null;
+            VConfig answer = VConfig.Factory(dic);
+            if (json == null || (!string.IsNullOrEmpty(code) && code != "0"))
             {
                 RaiseError(VError.USER_PLAY_CHECK, item => CheckNextStory(type, id, choiced));
             }

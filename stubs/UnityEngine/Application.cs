@@ -108,6 +108,12 @@ namespace UnityEngine
             }
         }
 
+        /// <summary>The values are read again from the file on next use.</summary>
+        internal static void Forget()
+        {
+            _Values = null;
+        }
+
         public static int GetInt(string key, int defaultValue)
         {
             string v;

@@ -33,7 +33,7 @@ namespace UnityEngine
             }, null);
         }
 
-        /// <summary>Destroys every object, for a new scene; time and GUI state start again.</summary>
+        /// <summary>Destroys every object, for a new scene; time, GUI state and the prefs' cache start again.</summary>
         public static void Reset()
         {
             foreach (Component c in Components)
@@ -43,6 +43,7 @@ namespace UnityEngine
             _Context = new MainThreadContext();
             Time.time = 0;
             GUI.Reset();
+            PlayerPrefs.Forget();
         }
 
         public static void Step()
