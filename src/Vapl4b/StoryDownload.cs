@@ -114,14 +114,16 @@ namespace Vapl4b
 
             string json = NewClient(type, id).RequestByGet(_Config.BaseUrl + VConfig.FOLLOW_SCENARIO_CGI);
             Dictionary<string, object> answer = MiniJson.Deserialize(json) as Dictionary<string, object>;
-            if (answer == null || !answer.ContainsKey(VConfig.FOLLOWING_NEXT_SCENARIO_PARAM))
+            List<object> ids = answer != null && answer.ContainsKey(VConfig.FOLLOWING_NEXT_SCENARIO_PARAM) ?
+                answer[VConfig.FOLLOWING_NEXT_SCENARIO_PARAM] as List<object> : null;
+            if (ids == null)
                 return;
 
             string nextType = type;
             if (answer.ContainsKey(VConfig.NEXT_GSTORY_TYPE_PARAM) && answer[VConfig.NEXT_GSTORY_TYPE_PARAM] != null)
                 nextType = answer[VConfig.NEXT_GSTORY_TYPE_PARAM].ToString();
 
-            foreach (object next in answer[VConfig.FOLLOWING_NEXT_SCENARIO_PARAM] as List<object> ?? new List<object>())
+            foreach (object next in ids)
             {
                 string url = _Config.BaseUrl + StoryFile(nextType, next.ToString());
                 string path = CachePath(nextType, next.ToString());
