@@ -37,7 +37,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (Component c in Components)
-                c.destroyed = true;
+                Object.Destroy(c);
             Components.Clear();
             _Coroutines.Clear();
             _Context = new MainThreadContext();

@@ -25,12 +25,6 @@ namespace UnityEngine
         public static void Destroy(Object o)
         {
             o.destroyed = true;
-            GameObject g = o as GameObject;
-            if (g != null)
-            {
-                foreach (Component c in g.components)
-                    c.destroyed = true;
-            }
         }
 
         /// <summary>As in Unity, a destroyed object equals null.</summary>
