@@ -711,9 +711,7 @@ public class StoryHandler : MonoBehaviour {
                }
                if( Option.IsAutoBackward() ) {
                     _BackwardDialog.Show();
-                    // Back runs here and again inside MoveNextUnit, because Option is now
-                    // auto-backward.
-                    _Player.Back();
+                    // MoveNextUnit takes the first step back, because Option is now auto-backward.
                     MoveNextUnit();
                }
           } else if( m is GuiCommunicator.MenuMessage ) {

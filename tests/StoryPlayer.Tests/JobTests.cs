@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -189,8 +190,14 @@ public class JobTests
 			stage.Scene.Option.OnClose();
 			Assert.True(stage.Scene.Backward.NguiObject.activeSelf);
 
-			stage.Until(() => !stage.Scene.Handler.Option.IsAutoBackward(), 2);
-			Assert.Equal("P1.", stage.Text);
+			var shown = new List<string>();
+			stage.Until(() => {
+				if (shown.LastOrDefault() != stage.Text) {
+					shown.Add(stage.Text);
+				}
+				return !stage.Scene.Handler.Option.IsAutoBackward();
+			}, 2);
+			Assert.Equal(new[] { "P3.", "P2.", "P1." }, shown);
 			Assert.False(stage.Scene.Backward.NguiObject.activeSelf);
 		}
 	}
