@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -42,7 +43,7 @@ class Program
 			}
 			Console.WriteLine("> " + line);
 			if (!Touch(scene, line)) {
-				Console.WriteLine("? tap | choose N | menu | history | prev | next | close | option low|normal|high|auto|skip|back|close | autoplay | finish story|home|cancel | click TEXT | wait SECONDS | quit");
+				Console.WriteLine("? tap | choose N | menu | history | prev | next | close | option low|normal|high|auto|skip|back|close | option vibrate on|off | option board ALPHA | swipe DX | autoplay | finish story|home|cancel | click TEXT | wait SECONDS | quit");
 				continue;
 			}
 			Settle(scene);
@@ -82,6 +83,14 @@ class Program
 		case "next":
 			scene.History.OnNext();
 			return true;
+		case "swipe":
+			float dx;
+			if (!ReadNumber(arg, out dx)) {
+				return false;
+			}
+			scene.History.OnPress(true);
+			scene.History.OnDrag(new Vector2(dx, 0));
+			return true;
 		case "close":
 			if (scene.History.IsShown()) {
 				scene.History.OnClose();
@@ -105,8 +114,15 @@ class Program
 			case "skip": scene.Option.OnSkip(); return true;
 			case "back": scene.Option.OnBack(); return true;
 			case "close": scene.Option.OnClose(); return true;
+			case "vibrate on": scene.Option.OnVibrate(true); return true;
+			case "vibrate off": scene.Option.OnVibrate(false); return true;
 			}
-			return false;
+			float alpha;
+			if (!arg.StartsWith("board ") || !ReadNumber(arg.Substring("board ".Length), out alpha)) {
+				return false;
+			}
+			scene.Option.OnBackBoard(alpha);
+			return true;
 		case "autoplay":
 			scene.AutoPlay.OnPress();
 			return true;
@@ -125,13 +141,18 @@ class Program
 			return true;
 		case "wait":
 			float seconds;
-			if (!float.TryParse(arg, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds)) {
+			if (!ReadNumber(arg, out seconds)) {
 				return false;
 			}
 			EngineLoop.Run(seconds);
 			return true;
 		}
 		return false;
+	}
+
+	static bool ReadNumber(string word, out float number)
+	{
+		return float.TryParse(word, NumberStyles.Float, CultureInfo.InvariantCulture, out number);
 	}
 
 	/**

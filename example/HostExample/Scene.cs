@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 
@@ -133,7 +134,7 @@ class Scene
 
 		var dialogs = new List<string>();
 		AddIf(dialogs, this.Loading.NguiObject.activeSelf, "loading");
-		AddIf(dialogs, this.Text.IsShown(), "text");
+		AddIf(dialogs, this.Text.IsShown(), "text(board " + this.Text.Board.color.a.ToString(CultureInfo.InvariantCulture) + ")");
 		AddIf(dialogs, this.Selector.NguiObject.activeSelf, "selector");
 		AddIf(dialogs, this.Menu.IsShown(), "menu");
 		AddIf(dialogs, this.History.IsShown(), "history");
