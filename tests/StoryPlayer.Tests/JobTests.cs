@@ -292,7 +292,9 @@ public class JobTests
 			stage.Story("200", "<page><text>Second story.</text></page>");
 			stage.Load("100");
 
-			stage.Until(() => File.Exists(cache + "200.bytes") && !File.Exists(cache + "999.bytes"));
+			// The pre-download runs in the background in real time, not in engine frames.
+			Assert.True(System.Threading.SpinWait.SpinUntil(() => File.Exists(cache + "200.bytes"), 15000), "200.bytes not pre-downloaded in 15 s");
+			stage.Until(() => !File.Exists(cache + "999.bytes"));
 			File.Delete(Path.Combine(stage.Root, "content/script/1/200.bytes"));
 
 			stage.Tap();
