@@ -807,6 +807,7 @@ try {
 
           intent.Dispose();
           currentActivity.Dispose();
+          UnityPlayer.Dispose();
      }
      catch (System.Exception e) {
           _Log.Error = "GotoVapl(): " + e.Message;
@@ -822,6 +823,7 @@ try {
           }
           bool is_moving = false;
           for (int i=0; i<ImageObjectTable.Length; i++) {
+               if( ImageObjectTable[ i ] == null ) { continue; }
                ImageEffect pi = ImageObjectTable[ i ].GetComponent<ImageEffect>();
                if( pi == null ) { continue; }
                if( pi.IsActive() ) {

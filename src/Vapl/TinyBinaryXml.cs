@@ -260,7 +260,7 @@ namespace Vapl
                         List<byte> strData = new List<byte>();
                         // Reads up to the zero terminator or the end of data. The for loop's own
                         // increment then steps past the terminator.
-                        while (data[i] != 0)
+                        while (i < data.Length && data[i] != 0)
                         {
                             strData.Add(data[i++]);
                             if (i >= data.Length)
@@ -332,8 +332,12 @@ namespace Vapl
             // the body starts at index 5.
             bytes.AddRange(new byte[] { 0x03, 0x01, 0x11, 0x00, 0xff });
 
-            // starts with depth 0
-            WriteBytes(this.FirstChild, bytes);
+            // starts with depth 0, at the root element (a declaration or comment may stand before
+            // it); a document with no root gives the header alone
+            if (this.DocumentElement != null)
+            {
+                WriteBytes(this.DocumentElement, bytes);
+            }
 
             return bytes;
         }

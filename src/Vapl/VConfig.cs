@@ -260,8 +260,9 @@ namespace Vapl
         }
 
         /// <summary>
-        /// Values from c win only when set: non-empty strings, and Tribool or DisplayFit other than
-        /// NONE. Width, Height, GotoScenarioId, Error and VersionInfo are never merged.
+        /// Values from c win only when set: non-empty strings, Tribool or DisplayFit other than
+        /// NONE, and scores of 0 or more. Width, Height, GotoScenarioId, Error and VersionInfo are
+        /// never merged.
         /// </summary>
         public void Merge(VConfig c)
         {
@@ -334,10 +335,13 @@ namespace Vapl
             if (c.EnableBgm != Tribool.NONE)
                 EnableBgm = c.EnableBgm;
 
-            // Copied unconditionally, so Parse defaults such as int.MinValue and 9 overwrite
-            // earlier scores.
-            Score = c.Score;
-            BranchScore = c.BranchScore;
+            // Copied only when c has a score: Parse gives int.MinValue (and a branch score of 9)
+            // when the score keys are absent, which must not overwrite earlier scores.
+            if (c.Score >= 0)
+            {
+                Score = c.Score;
+                BranchScore = c.BranchScore;
+            }
         }
 
         private void AssingToDictionary(Dictionary<string, object> d,

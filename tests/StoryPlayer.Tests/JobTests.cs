@@ -69,12 +69,16 @@ public class JobTests
 		using (var stage = WithStory()) {
 			stage.Load("100");
 			Assert.Equal("m1", stage.Scene.Handler.AudioPlayerMain.GetComponent<AudioSource>().clip.name);
+			// An empty slot of the image table is passed over.
+			GameObject slot = stage.Scene.Handler.ImageObjectTable[4];
+			stage.Scene.Handler.ImageObjectTable[4] = null;
 
 			string printed = Printed(() => {
 				stage.Scene.Game.OnPress(true);
 				EngineLoop.Step();
 				Assert.StartsWith("Two", stage.Text);
 				Assert.NotEqual("Two is a longer line that streams for a few frames.", stage.Text);
+				stage.Scene.Handler.ImageObjectTable[4] = slot;
 				stage.Tap();
 				Assert.Equal("Two is a longer line that streams for a few frames.", stage.Text);
 			});

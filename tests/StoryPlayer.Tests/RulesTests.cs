@@ -197,7 +197,7 @@ public class RulesTests
 		Assert.Equal("u", m.DlapUid);
 		Assert.Equal("2", m.GstoryTypeId);
 		Assert.Equal(VConfig.Tribool.FALSE, m.IsClear);
-		Assert.Equal(int.MinValue, m.Score);
+		Assert.Equal(5, m.Score);
 
 		var j = new VConfig { DlapUid = "u", ScenarioId = "", IsClear = VConfig.Tribool.TRUE, IsPlayEnd = VConfig.Tribool.FALSE, UserFirstName = "x", Score = 3 };
 		Assert.Equal("{\"dlap_uid\":\"u\",\"clear_flag\":\"1\",\"scenario_play_end_flag\":\"0\"}", j.ToJson());
@@ -263,7 +263,7 @@ public class RulesTests
 
 		foreach (var version in new[] { TinyBinaryXml.VaplVer.VER_23, TinyBinaryXml.VaplVer.VER_30 }) {
 			var doc = new TinyBinaryXml(version);
-			doc.LoadXml("<game><nope>x</nope><game_id>7</game_id><game_name/><texts><text><text_text>Hi</text_text></text></texts></game>");
+			doc.LoadXml("<?xml version=\"1.0\"?><game><nope>x</nope><game_id>7</game_id><game_name/><texts><text><text_text>Hi</text_text></text></texts></game>");
 			byte[] bytes = doc.WriteBinaryXml(Encoding.UTF8).ToArray();
 			written.Add(bytes);
 
@@ -277,6 +277,7 @@ public class RulesTests
 		other.LoadBinaryXml(Encoding.UTF8, written[1]);
 		Assert.NotEqual(XML, other.OuterXml);
 		Assert.False(other.LoadBinaryXml(Encoding.UTF8, new byte[] { 3, 1 }));
+		Assert.True(new TinyBinaryXml(TinyBinaryXml.VaplVer.VER_30).LoadBinaryXml(Encoding.UTF8, new byte[] { 3, 1, 0x11, 0, 0xff, 0x45, 3 }));
 	}
 
 	[Fact]
