@@ -473,9 +473,9 @@ public class StoryHandler : MonoBehaviour {
           _LoadingDialog.Show();
           AssignStoryActEffect( null );
           AssignLoadingImage();
-          // Must run before _Player.Destory, because it reads _Player.Choiced.
+          // Must run before _Player.Destroy, because it reads _Player.Choiced.
           _StoryDownload.CheckNextStory( _Config.GstoryTypeId, _Config.ScenarioId, _Player.Choiced );
-          _Player.Destory();
+          _Player.Destroy();
           AssignStoryActParticles( null );
           _TextureManager.Clear();
           // Clearing _Story lets TryStartStory begin the next story once GotoScenarioId is set
@@ -760,7 +760,7 @@ public class StoryHandler : MonoBehaviour {
 
      void Unload() {
           _Story = null;
-          _Player.Destory();
+          _Player.Destroy();
           // Runs after the player is destroyed, so the display takes whatever the emptied player
           // reports. AssignLoadingImage then refills the image slots.
           AssignStoryUnits();

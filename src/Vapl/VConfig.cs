@@ -36,7 +36,7 @@ namespace Vapl
         public const string ONE_END_CLEAR_PARAM = "one_end_clear_flag";
         public const string BANNER_RELEASE_PARAM = "banner_release_flag";
         public const string MOVIE_FILE_PARAM = "movie_file_name";
-        public const string ALBUM_iMAGE_RELEASE_PARAM = "album_image_release_flag";
+        public const string ALBUM_IMAGE_RELEASE_PARAM = "album_image_release_flag";
         public const string FIRST_NAME_PARAM = "first_name";
         public const string LAST_NAME_PARAM = "last_name";
         public const string ENABLE_BGM_PARAM = "bgm_flag";
@@ -164,23 +164,23 @@ namespace Vapl
             // Scores, user names, BGM, fit, base URL and temp dir are never sent. Each key may be
             // added only once, since Dictionary.Add throws on a duplicate.
             Dictionary<string, object> dic = new Dictionary<string, object>();
-            AssingToDictionary(dic, DLAP_UID_PARAM, DlapUid);
-            AssingToDictionary(dic, GSTORY_TYPE_PARAM, GstoryTypeId);
-            AssingToDictionary(dic, SCENARIO_PARAM, ScenarioId);
-            AssingToDictionary(dic, NEXT_SCENARIO_PARAM, NextScenarioId);
-            AssingToDictionary(dic, NEXT_SEASON_PARAM, NextSeasonId);
-            AssingToDictionary(dic, NEXT_GENRE_PARAM, NextGenreId);
-            AssingToDictionary(dic, NEXT_GSTORY_TYPE_PARAM, NextGstoryTypeId);
-            AssingToDictionary(dic, NEXT_FREE_PLAY_PARAM, IsNextFreePlay);
-            AssingToDictionary(dic, CLEAR_PARAM, IsClear);
-            AssingToDictionary(dic, FREE_PLAY_END_PARAM, IsFreePlayEnd);
-            AssingToDictionary(dic, SCENARIO_PLAY_END_PARAM, IsPlayEnd);
-            AssingToDictionary(dic, RETURN_VIEW_PARAM, ReturnViewId);
-            AssingToDictionary(dic, ONE_END_CLEAR_PARAM, IsOneEndClear);
-            AssingToDictionary(dic, BANNER_RELEASE_PARAM, IsBannerRelease);
-            AssingToDictionary(dic, MOVIE_FILE_PARAM, MovieFile);
-            AssingToDictionary(dic, ALBUM_iMAGE_RELEASE_PARAM, IsAlbumImageRelease);
-            AssingToDictionary(dic, ERROR_PARAM, Error);
+            AssignToDictionary(dic, DLAP_UID_PARAM, DlapUid);
+            AssignToDictionary(dic, GSTORY_TYPE_PARAM, GstoryTypeId);
+            AssignToDictionary(dic, SCENARIO_PARAM, ScenarioId);
+            AssignToDictionary(dic, NEXT_SCENARIO_PARAM, NextScenarioId);
+            AssignToDictionary(dic, NEXT_SEASON_PARAM, NextSeasonId);
+            AssignToDictionary(dic, NEXT_GENRE_PARAM, NextGenreId);
+            AssignToDictionary(dic, NEXT_GSTORY_TYPE_PARAM, NextGstoryTypeId);
+            AssignToDictionary(dic, NEXT_FREE_PLAY_PARAM, IsNextFreePlay);
+            AssignToDictionary(dic, CLEAR_PARAM, IsClear);
+            AssignToDictionary(dic, FREE_PLAY_END_PARAM, IsFreePlayEnd);
+            AssignToDictionary(dic, SCENARIO_PLAY_END_PARAM, IsPlayEnd);
+            AssignToDictionary(dic, RETURN_VIEW_PARAM, ReturnViewId);
+            AssignToDictionary(dic, ONE_END_CLEAR_PARAM, IsOneEndClear);
+            AssignToDictionary(dic, BANNER_RELEASE_PARAM, IsBannerRelease);
+            AssignToDictionary(dic, MOVIE_FILE_PARAM, MovieFile);
+            AssignToDictionary(dic, ALBUM_IMAGE_RELEASE_PARAM, IsAlbumImageRelease);
+            AssignToDictionary(dic, ERROR_PARAM, Error);
 
             return MiniJson.Serialize(dic);
         }
@@ -241,7 +241,7 @@ namespace Vapl
             AssignFromDictionary(dic, ONE_END_CLEAR_PARAM, ref IsOneEndClear);
             AssignFromDictionary(dic, BANNER_RELEASE_PARAM, ref IsBannerRelease);
             AssignFromDictionary(dic, MOVIE_FILE_PARAM, ref MovieFile);
-            AssignFromDictionary(dic, ALBUM_iMAGE_RELEASE_PARAM, ref IsAlbumImageRelease);
+            AssignFromDictionary(dic, ALBUM_IMAGE_RELEASE_PARAM, ref IsAlbumImageRelease);
             AssignFromDictionary(dic, FIRST_NAME_PARAM, ref UserFirstName);
             AssignFromDictionary(dic, LAST_NAME_PARAM, ref UserLastName);
             AssignFromDictionary(dic, ENABLE_BGM_PARAM, ref EnableBgm);
@@ -344,7 +344,7 @@ namespace Vapl
             }
         }
 
-        private void AssingToDictionary(Dictionary<string, object> d,
+        private void AssignToDictionary(Dictionary<string, object> d,
             string key, string value)
         {
             if (string.IsNullOrEmpty(value))
@@ -353,7 +353,7 @@ namespace Vapl
             d.Add(key, value);
         }
 
-        private void AssingToDictionary(Dictionary<string, object> d,
+        private void AssignToDictionary(Dictionary<string, object> d,
             string key, Tribool value)
         {
             if (value == Tribool.NONE)
@@ -365,7 +365,7 @@ namespace Vapl
         /// <summary>
         /// For example, the int.MinValue default that Parse gives Score is not written.
         /// </summary>
-        private void AssingToDictionary(Dictionary<string, object> d,
+        private void AssignToDictionary(Dictionary<string, object> d,
             string key, int value)
         {
             if (value < 0) // 0 以上の数値だけ（値はいづれにせよ常に0以上）

@@ -74,7 +74,7 @@ namespace Vapl4b
             return true;
         }
 
-        public void Destory()
+        public void Destroy()
         {
             _Story = null;
             _Index = 0;

@@ -55,7 +55,7 @@ public class RulesTests
 		player.SelectChoice(0);
 		player.Next();
 		Assert.Equal(Player.StatusType.Finished, player.Status);
-		player.Destory();
+		player.Destroy();
 		Assert.Equal(Player.StatusType.UNLOAD, player.Status);
 		Assert.Null(player.CurrentText);
 	}
