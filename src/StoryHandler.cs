@@ -176,7 +176,7 @@ public class StoryHandler : MonoBehaviour {
                } else {
                     // Reports error 4004 when no writable storage is found, but loading still
                     // continues.
-                    OnError(this, VError.Get( 4004 ));
+                    OnError(this, VError.Get( VError.CAN_NOT_WRITE ));
                }
           }
 
@@ -855,11 +855,11 @@ try {
           msg = "UNITY/" + VError.SafeConvert(msg);
           string version = VError.SafeConvert(_Config.VersionInfo ?? string.Empty);
           Vapl4b.ApiClient client = Vapl4b.ApiClient.Factory();
-          client.Set("dlap_uid", _Config.DlapUid);
-          client.Set("stack_traces", new Dictionary<string,object>() {
+          client.Set(VConfig.DLAP_UID_PARAM, _Config.DlapUid);
+          client.Set(VConfig.ERROR_REPORT_PARAM, new Dictionary<string,object>() {
                {"message", msg},
                {"version", version}
           });
-          client.RequestByGet(_Config.BaseUrl + "cgi-bin/appli/appli_errorreport_handler.cgi");
+          client.RequestByGet(_Config.BaseUrl + VConfig.REPORT_ERROR_CGI);
      }
 }

@@ -164,8 +164,7 @@ namespace Vapl
 		};
 
         /// <summary>
-        /// Codes 0x00 to 0x03 follow declaration order. WriteBytes writes END as the literal 0x01,
-        /// so renumbering must change that as well. Local codes start at 0x45, so the two ranges
+        /// Codes 0x00 to 0x03 follow declaration order. Local codes start at 0x45, so the two ranges
         /// never overlap.
         /// </summary>
         private enum GlobalToken
@@ -380,7 +379,7 @@ namespace Vapl
                         WriteBytes(child, bytes);
                     }
                     // finish tag
-                    bytes.Add(0x01);
+                    bytes.Add((byte)GlobalToken.END);
                 }
             }
 
