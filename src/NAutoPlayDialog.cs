@@ -82,9 +82,9 @@ class NAutoPlayDialog : MonoBehaviour
 			return;
 		}
 
-		float color = Mathf.Sin (this._Frame * Mathf.PI / 180);
+		float sine = Mathf.Sin (this._Frame * Mathf.PI / 180);
 		// Brightness swings between 0.5 and 1.0 around 0.75.
-		float value = color * 0.25f + 0.75f;
+		float value = sine * 0.25f + 0.75f;
 
 		Color depth = new Color (value, value, value);
 

@@ -50,9 +50,9 @@ class NBackwardDialog : MonoBehaviour
 			return;
 		}
 
-		float color = Mathf.Sin (this._Frame * Mathf.PI / 180);
+		float sine = Mathf.Sin (this._Frame * Mathf.PI / 180);
 		// Sine maps to a brightness of 0.5 to 1.0.
-		float value = color * 0.25f + 0.75f;
+		float value = sine * 0.25f + 0.75f;
 
 		this.NguiBackground.color = new Color(value, value, value);
 

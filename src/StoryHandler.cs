@@ -168,11 +168,11 @@ public class StoryHandler : MonoBehaviour {
                _Config.EnableBgm = VConfig.Tribool.TRUE;
                VEnvironement.Singleton().Assign( _Config );
 
-               VConfig filepath = _StoryDownload.CheckWritableStorage( 
+               VConfig storage = _StoryDownload.CheckWritableStorage( 
                                     Application.temporaryCachePath,
                                     Application.persistentDataPath );
-               if( filepath != null ) {
-                    _Config.Merge( filepath );
+               if( storage != null ) {
+                    _Config.Merge( storage );
                } else {
                     // Reports error 4004 when no writable storage is found, but loading still
                     // continues.

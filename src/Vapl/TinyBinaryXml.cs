@@ -241,11 +241,11 @@ namespace Vapl
             // The header written by WriteBinaryXml starts with 0x03, which gives "1.3".
             Version = string.Format("1.{0}", data[0]);
 
-            int num = data[3];
+            int extraHeaderLength = data[3];
 
             // With the writer's header, byte 3 is 0 and the body begins at index 5. A value of 2
             // would begin it at 7.
-            for (int i = 5 + num; i < data.Length; i++)
+            for (int i = 5 + extraHeaderLength; i < data.Length; i++)
             {
                 byte b = data[i];
                 if (_GlobalTokens.ContainsKey(b))

@@ -417,11 +417,11 @@ namespace Vapl
         }
 
         private void AssignFromDictionary(Dictionary<string, object> d,
-            string key, ref int value, int first)
+            string key, ref int value, int defaultValue)
         {
             // The default is assigned before any check, so a missing key never keeps the old
             // value. On failure TryParse writes 0, not the default.
-            value = first;
+            value = defaultValue;
             if (!d.ContainsKey(key) || d[key] == null || string.IsNullOrEmpty(d[key].ToString()))
                 return;
 
