@@ -138,8 +138,7 @@ public class ErrorDialog : MonoBehaviour
 
 			Hide();
 
-			var handler = StoryHandler.Singleton();
-			handler.OnReceiveMessage(this, message);
+			StoryHandler.Singleton().OnReceiveMessage(this, message);
 		}
 	}
 

@@ -55,13 +55,12 @@ class NAutoPlayDialog : MonoBehaviour
 
 	public void OnPress()
 	{
-		var playLogic = StoryHandler.Singleton ();
 		// The speed is advanced before sending so StoryHandler receives the new speed.
 		this._Option.ChangeNextAuto ();
 
 		// The same option object is passed, so StoryHandler holds a reference that changes with
 		// later presses.
-		playLogic.OnReceiveMessage (this, this._Option);
+		StoryHandler.Singleton ().OnReceiveMessage (this, this._Option);
 
 		this.SelectSpeedImage ();
 	}

@@ -48,24 +48,22 @@ class NFinishDialog : MonoBehaviour
 
 	public void OnStory()
 	{
-		// The message is sent before hiding, so the handler sees the dialog still shown.
-		var playLogic = StoryHandler.Singleton ();
 		var message = new GuiCommunicator.FinishMessage ();
 		// Story returns to SELECT and home to HOME; cancel sends nothing.
 		message.Destination = GuiCommunicator.FinishDestination.SELECT;
 
-		playLogic.OnReceiveMessage (this, message);
+		// The message is sent before hiding, so the handler sees the dialog still shown.
+		StoryHandler.Singleton ().OnReceiveMessage (this, message);
 
 		this.Hide ();
 	}
 
 	public void OnHome()
 	{
-		var playLogic = StoryHandler.Singleton ();
 		var message = new GuiCommunicator.FinishMessage ();
 		message.Destination = GuiCommunicator.FinishDestination.HOME;
 
-		playLogic.OnReceiveMessage (this, message);
+		StoryHandler.Singleton ().OnReceiveMessage (this, message);
 
 		this.Hide ();
 	}

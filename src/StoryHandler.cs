@@ -89,8 +89,7 @@ public class StoryHandler : MonoBehaviour {
           _MoviePlayer.Download = _MovieDownload;
           _Player  = new Player();
 
-          GuiConfig config = GuiConfig.Singleton();
-          _TextureManager.StaticRegister( config.SplashImage, BG_LOADING_NAME );
+          _TextureManager.StaticRegister( GuiConfig.Singleton().SplashImage, BG_LOADING_NAME );
           AssignLoadingImage();
 
           _MenuDialog = NMenuDialog.Singleton();
