@@ -667,14 +667,14 @@ public class StoryHandler : MonoBehaviour {
      }
 
      void AssignArticleImage( GameObject target, ArticleImage image ) {
-          ImageEffect   pi = target.GetComponent<ImageEffect>();
+          ImageEffect effect = target.GetComponent<ImageEffect>();
           GUITexture   gui = target.GetComponent<GUITexture>();
           // Objects lacking either ImageEffect or GUITexture are left unchanged.
-          if( pi == null || gui == null ) {
+          if( effect == null || gui == null ) {
                return;
           }
 
-          pi.Setup( image );
+          effect.Setup( image );
      }
 
      void AssignStoryArticleSound( ArticleSound main, ArticleSound sub ) {
@@ -823,9 +823,9 @@ try {
           bool is_moving = false;
           for (int i=0; i<ImageObjectTable.Length; i++) {
                if( ImageObjectTable[ i ] == null ) { continue; }
-               ImageEffect pi = ImageObjectTable[ i ].GetComponent<ImageEffect>();
-               if( pi == null ) { continue; }
-               if( pi.IsActive() ) {
+               ImageEffect effect = ImageObjectTable[ i ].GetComponent<ImageEffect>();
+               if( effect == null ) { continue; }
+               if( effect.IsActive() ) {
                     is_moving = true;
                }
           }
